@@ -18,7 +18,7 @@ namespace SYMETRO.Updater.Worker
             _exeTempPath = args[1];
             _fileName = args[2];
             var currentDir = Application.StartupPath;
-            var currentFilePath = currentDir + @"\" + _fileName;
+            var currentFilePath = Path.Combine(currentDir, _fileName);
 
             Thread.Sleep(2000);
             DeleteFile(currentFilePath);
