@@ -21,16 +21,22 @@ public class WorkerTests
         Assert.True(worker.WaitForExit(60000));
     }
 
-    [Fact]
-    public void AppliesUpdateAndStartsProgram()
+    private static string Pack()
     {
-        File.WriteAllText(Path.Combine(_app, "a.txt"), "old");
         var pack = Path.GetTempFileName();
         using (var zip = ZipFile.Open(pack, ZipArchiveMode.Update))
         {
             using (var w = new StreamWriter(zip.CreateEntry("a.txt").Open())) w.Write("new a");
             using (var w = new StreamWriter(zip.CreateEntry("sub/b.txt").Open())) w.Write("new b");
         }
+        return pack;
+    }
+
+    [Fact]
+    public void AppliesUpdateAndStartsProgram()
+    {
+        File.WriteAllText(Path.Combine(_app, "a.txt"), "old");
+        var pack = Pack();
         var program = Path.GetTempFileName();
         File.WriteAllText(program, "#!/bin/sh\ntouch \"$(dirname \"$0\")/started\"\n");
         File.SetUnixFileMode(program, (UnixFileMode)0b111_101_101);
@@ -44,6 +50,15 @@ public class WorkerTests
         var marker = Path.Combine(_app, "started");
         for (var i = 0; i < 50 && !File.Exists(marker); i++) Thread.Sleep(100);
         Assert.True(File.Exists(marker));
+    }
+
+    // A program file that can't be deleted (here a folder in its place) stops the update before the pack.
+    [Fact]
+    public void StopsWhenProgramCannotBeReplaced()
+    {
+        Directory.CreateDirectory(Path.Combine(_app, "Locked.exe"));
+        RunWorker(Pack(), Path.GetTempFileName(), "Locked.exe");
+        Assert.False(File.Exists(Path.Combine(_app, "a.txt")));
     }
 
     [Fact]

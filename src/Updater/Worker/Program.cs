@@ -52,14 +52,8 @@ namespace SYMETRO.Updater.Worker
 
         private static void MoveFile(string source, string destination)
         {
-            try
-            {
-                DeleteFile(destination);
-                File.Move(source, destination);
-            }
-            catch (Exception)
-            {
-            }
+            DeleteFile(destination);
+            File.Move(source, destination);
         }
 
         private static void UnzipPack(string unpackFile, string targetDirectory)
