@@ -28,13 +28,13 @@ namespace SYMETRO.Updater.Worker
             UnzipPack(_updateTempPath, currentDir);
 
             Thread.Sleep(1000);
-            var arg2 = new ProcessStartInfo
+            var startInfo = new ProcessStartInfo
             {
                 Verb = "runas",
                 UseShellExecute = true,
                 FileName = currentFilePath
             };
-            Process.Start(arg2);
+            Process.Start(startInfo);
         }
 
         private static void DeleteFile(string path)
