@@ -13,7 +13,7 @@ namespace SYMETRO.Updater.Worker
         private static string _fileName;
         private static void Main(string[] args)
         {
-            if (args.Length == 0 || args.Length != 3) return;
+            if (args.Length != 3) return;
             _updateTempPath = args[0];
             _exeTempPath = args[1];
             _fileName = args[2];
